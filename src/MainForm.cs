@@ -172,6 +172,10 @@ namespace Windows_Universal_Tools
             {
                 outputBox.AppendText($"Exception: {ex.Message}\r\n");
             }
+            finally
+            {
+                process.Dispose();
+            }
         }
 
         private void CheckWingetFirstTimeUse()

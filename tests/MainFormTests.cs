@@ -66,6 +66,15 @@ namespace Windows_Universal_Tools.Tests
             // The stand-in also prints an empty line, which is dropped, and a line on stderr.
             StringAssert.Contains("[ERROR] stand-in: no image was checked", outputBox.Text);
             CollectionAssert.DoesNotContain(outputBox.Lines.Take(outputBox.Lines.Length - 1), "");
+            // Each run lets go of its process and pipe handles by the time its summary shows.
+            int handles = Directory.GetFiles("/proc/self/fd").Length;
+            for (int i = 0; i < 5; i++)
+            {
+                outputBox.Clear();
+                Click("Windows Fix");
+                WaitForBox("✅ DISM");
+            }
+            Assert.LessOrEqual(Directory.GetFiles("/proc/self/fd").Length, handles, "handles left open");
         }
 
         [Test]
