@@ -64,7 +64,7 @@ namespace Windows_Universal_Tools
             btnHealth.Click += (s, e) => RunCommand("sfc", "/scannow"); // Korrekt SFC-kald
             btnCheckUpdate.Click += (s, e) => CheckWingetFirstTimeUse();
             btnUpdateAll.Click += (s, e) => RunCommand("winget", "update --all");
-            btnCheckGPU.Click += (s, e) => CheckAndOpenGPUDriverSite_PowerShell();
+            btnCheckGPU.Click += (s, e) => CheckAndOpenGPUDriverSite();
             btnOpenTemp.Click += (s, e) => OpenTempFolder();
             btnCleanupApp.Click += (s, e) => OpenDiskCleanup();
 
@@ -227,7 +227,7 @@ namespace Windows_Universal_Tools
             }
         }
 
-        private async void CheckAndOpenGPUDriverSite_PowerShell()
+        private async void CheckAndOpenGPUDriverSite()
         {
             outputBox.AppendText("> Kører dxdiag for at finde grafikkort...\r\n");
 
